@@ -4,9 +4,7 @@ using Common.Data.Hit.Common;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Core.Hit;
 using Common.Interfaces.Core.RemHit;
-using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
-using Common.Interfaces.Hardware;
 using Common.Interfaces.ModuleInterface;
 using Common.Localization.Properties;
 using Common.SelviTixUiElements.Module.ViewModels.Common;
@@ -114,6 +112,8 @@ namespace Modules.HitModule.ViewModels
 
     protected virtual void InitCurveType() { }
 
+    protected virtual HitCurveType DefaultCurveType => HitCurveType.Unknown;
+
     public virtual void ToggleCurveType() { }
 
     protected HitSettings HitSettings => m_hitModuleViewModel.HitSettings;
@@ -187,10 +187,20 @@ namespace Modules.HitModule.ViewModels
     protected HitCalibrationConditions CreateCalibrationConditions() =>
       new HitCalibrationConditions
       {
-        DeviceSerial = HitCore.HitCalibration.GetDeviceSerial(Earside.LEFT),
-        CalibrationTime = HitCore.HitCalibration.GetCalibrationTime(Earside.LEFT,
+        DeviceSerial = HitCore.HitCalibration.GetDeviceSerial(Earside.Left),
+        CalibrationTime = HitCore.HitCalibration.GetCalibrationTime(Earside.Left,
                                                                     RemHitCalibrationType.SoundPressure)
       };
+
+    protected virtual void SetDataConditions(HitDataConditions conditions)
+    {
+      conditions.Level = Level;
+      conditions.Frequency = HitTest is IHitTestFrequency ? Frequency : null;
+      if (HitTest is IHitTestSignal signalTest)
+      {
+        conditions.SignalType = signalTest.SignalType;
+      }
+    }
 
     protected virtual void AddCurve(IHitCurveViewModel curve)
     {

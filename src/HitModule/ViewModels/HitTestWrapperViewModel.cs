@@ -11,10 +11,11 @@ using Common.SelviTixUiElements.Module.ViewModels.Hit;
 using Seldavex.MvvmTools.Commands;
 using Common.Interfaces.Setup;
 using Modules.HitModule.ViewModels.Tests;
-using Common.Interfaces.Hit.Interfaces;
 using System.Collections.Generic;
 using Modules.HitModule.Views;
 using System.Windows.Controls;
+using Common.Icons;
+using Modules.BaseModule.ViewModels.Common;
 
 namespace Modules.HitModule.ViewModels
 {
@@ -36,34 +37,34 @@ namespace Modules.HitModule.ViewModels
             if (Hardware.Device.GetInterface<IFeatureControl>()?.IsAllowed(HitFeature.Export_Hit_Comm_PC) ?? false)
             {
                 m_apiOnly = true;
-                m_tests.Add(new FrequencyTestViewModel(hitModuleViewModel, this, TestId.TranduceCentroidFreq));
+                m_tests.Add(new FrequencyTestViewModel(hitModuleViewModel, this, TestId.BasicFrequencyResponse));
             }
             else
             {
-                m_tests.Add(new FrequencyTestViewModel(hitModuleViewModel, this, TestId.NoiseRefFrequencyTest));
-                m_tests.Add(new FrequencyTestViewModel(hitModuleViewModel, this, TestId.NoiseInputFreqTest));
+                m_tests.Add(new FrequencyTestViewModel(hitModuleViewModel, this, TestId.Ospl90Level));
+                m_tests.Add(new FrequencyTestViewModel(hitModuleViewModel, this, TestId.FullOnGain));
                 m_tests.Add(new RefGainTestViewModel(hitModuleViewModel, this));
-                m_tests.Add(new FrequencyTestViewModel(hitModuleViewModel, this, TestId.MaxOutputCentroidFreq));
+                m_tests.Add(new FrequencyTestViewModel(hitModuleViewModel, this, TestId.FrequencyResponse));
                 m_tests.Add(new HarmonicDistortionTestViewModel(hitModuleViewModel, this));
                 m_tests.Add(new EquivInputNoiseTestViewModel(hitModuleViewModel, this));
                 m_tests.Add(new InputOutputTestViewModel(hitModuleViewModel, this));
                 m_tests.Add(new AttackReleaseTestViewModel(hitModuleViewModel, this));
                 m_tests.Add(new BatteryCurrentTestViewModel(hitModuleViewModel, this));
-                m_tests.Add(new FrequencyTestViewModel(hitModuleViewModel, this, TestId.FrequencyShiftTest));
+                m_tests.Add(new FrequencyTestViewModel(hitModuleViewModel, this, TestId.InductionCoil));
 
                 if (m_hitSettings.HitTestSettings.AutoRunTests == null || m_hitSettings.HitTestSettings.AutoRunTests.Count == 0)
                 {
                     // Default on first run.
                     m_hitSettings.HitTestSettings.AutoRunTests = new List<TestId>()
                     {
-                        TestId.NoiseRefFrequencyTest,
-                        TestId.NoiseInputFreqTest,
-                        TestId.ReferenceGainTest,
-                        TestId.MaxOutputCentroidFreq,
-                        TestId.HarmonicDistortionTest,
-                        TestId.EquivInputNoiseTest,
-                        TestId.InputOutputTest,
-                        TestId.AttackReleaseTest,
+                        TestId.Ospl90Level,
+                        TestId.FullOnGain,
+                        TestId.ReferenceGain,
+                        TestId.FrequencyResponse,
+                        TestId.HarmonicDistortion,
+                        TestId.EquivalentInputNoise,
+                        TestId.InputOutput,
+                        TestId.AttackRelease,
                     };
                 }
 
@@ -161,12 +162,24 @@ namespace Modules.HitModule.ViewModels
         }
 
         /// <summary>
+        /// Creates the side panel holding the test controls.
+        /// </summary>
+        protected override void CreateSidePanels()
+        {
+            if (m_sidePanels.Count == 0)
+            {
+                m_sidePanels.Add(new BaseSidePanel(new ControlsIcon(), new ControlsView(this), false));
+            }
+            ActiveSidePanel ??= m_sidePanels.FirstOrDefault();
+        }
+
+        /// <summary>
         /// Generates the set up to pass to the setup dialog.
         /// </summary>
         /// <returns>The generated setup.</returns>
         protected override ISetup GenerateSetup()
         {
-            return new HitTestSetupViewModel(m_hitModuleViewModel, m_hitSettings.HitTestSettings, TestId.TranduceCentroidFreq);
+            return new HitTestSetupViewModel(m_hitModuleViewModel, m_hitSettings.HitTestSettings, TestId.BasicFrequencyResponse);
         }
 
         /// <summary>

@@ -5,36 +5,22 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using Cores.Hit;
-using Cores.Hit.RemHit;
 using Common.Config;
 using Common.Config.TestSettings.Hit;
-using Common.Config.TestSettings.Rem;
-using Common.Data.Common;
-using Common.Icons;
-using Common.Interfaces;
 using Common.Interfaces.Core.Hit;
 using Common.Interfaces.Core.RemHit;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
 using Common.Interfaces.ModuleInterface;
 using Common.Interfaces.Setup;
-using Common.Interfaces.Targets;
 using Common.Localization.Properties;
 using Common.SelviTixUiElements.Module.ViewModels.Hit;
-using Common.SelviTixUiElements.Module.Views.Hit;
 using Seldavex.MvvmTools.Commands;
 using Seldavex.MvvmTools.Converters;
-using Seldavex.MvvmTools.Helpers;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using Modules.BaseModule.ViewModels;
 using Modules.BaseModule.ViewModels.BaseTest;
-using Modules.BaseModule.ViewModels.Common;
-using Modules.BaseModule.ViewModels.ModuleRoot;
-using Modules.BaseModule.Views.BaseTest;
 using Modules.HitModule.ViewModels.Common;
-using Modules.HitModule.ViewModels.Hit;
-using Modules.HitModule.Views.Hit;
-using Modules.RemModule.Views.Rem;
 using static Common.Localization.Properties.Resources;
 using Common.SuiteTools;
 
@@ -60,7 +46,7 @@ namespace Modules.HitModule.ViewModels
             IList<BaseHitTestViewModel> tests = null)
             : base(
                   hitModuleViewModel.ModuleController, testId,
-                  testId == TestId.HIT
+                  testId == TestId.Hit
                       ? (string)EnumLocalizationConverter.Convert(ModuleId.Hit, "short")
                       : null)
         {
@@ -75,7 +61,7 @@ namespace Modules.HitModule.ViewModels
         /// </summary>
         public BaseHitTestWrapperViewModel(HitModuleViewModel hitModuleViewModel,
             IList<BaseHitTestViewModel> tests = null)
-            : this(TestId.HIT, hitModuleViewModel, tests)
+            : this(TestId.Hit, hitModuleViewModel, tests)
         {
         }
 
@@ -130,7 +116,7 @@ namespace Modules.HitModule.ViewModels
         /// </summary>
         protected virtual HitSignalsViewModel CreateSignalsViewModel()
         {
-            return new HitSignalsViewModel(TestId.HIT, m_hitSettings.HitSignalSettings,
+            return new HitSignalsViewModel(TestId.Hit, m_hitSettings.HitSignalSettings,
                 new Command(() => m_hitModuleViewModel.ShowSetup(HitSignalSettings)));
         }
 

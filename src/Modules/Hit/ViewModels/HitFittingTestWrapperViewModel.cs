@@ -1,28 +1,19 @@
 using System;
 using System.Linq;
 using System.Windows;
-using Cores.Rem;
-using Common.Config;
 using Common.Config.TestSettings.Rem;
 using Common.Icons;
-using Common.Interfaces;
-using Common.Interfaces.Core.RemHit;
 using Common.Interfaces.Enums;
-using Common.Interfaces.ModuleInterface;
 using Common.Interfaces.Setup;
 using Common.SelviTixUiElements.Module.ViewModels.Hit;
-using Modules.BaseModule.ViewModels.BaseTest;
 using Modules.BaseModule.ViewModels.Common;
-using Modules.BaseModule.Views.BaseTest;
-using Modules.HitModule.ViewModels.Hit;
 using Modules.HitModule.Views.Fitting;
 using Modules.HitModule.ViewModels.Fitting;
 using Modules.RemModule.ViewModels.RemCommon;
 using Modules.HitModule.ViewModels.Common;
-using Seldavex.MvvmTools.Helpers.Implementations;
 using System.Windows.Markup;
 using System.Collections.Generic;
-using Modules.HitModule.Views.Hit;
+using Modules.HitModule.Views;
 
 namespace Modules.HitModule.ViewModels
 {
@@ -144,7 +135,7 @@ namespace Modules.HitModule.ViewModels
         /// </summary>
         protected override FrameworkElement GenerateView()
         {
-            return new HitFittingTestView(this);
+            return new HitTestView(this);
         }
 
         #endregion

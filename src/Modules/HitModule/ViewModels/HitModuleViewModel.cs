@@ -6,8 +6,6 @@ using System.Windows.Input;
 using Cores.Core.Aud;
 using Cores.Hit;
 using Common.Icons;
-using Common.Icons.BaseClasses;
-using Common.Interfaces.Config.Setup;
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
@@ -22,9 +20,7 @@ using Common.Config.TestSettings.Hit.Common;
 using Common.Config.TestSettings.Rem;
 using Common.Config.TestSettings.Rem.Common;
 using Common.Config.TestSettings.Rem.Fitting;
-using Common.Data.Hit.Common;
 using Common.Interfaces.ModuleInterface;
-using Common.Interfaces.ModuleInterface.Tests;
 using Modules.BaseModule.ViewModels;
 using Modules.BaseModule.ViewModels.Aud;
 using Modules.BaseModule.ViewModels.Common;
@@ -39,7 +35,6 @@ using Modules.RemModule.ViewModels.Sampling;
 using Common.TargetCalculator;
 using System;
 using Seldavex.MvvmTools.Helpers.Implementations;
-using Seldavex.MvvmTools.Helpers.Interfaces;
 using Common.Interfaces.Playlists;
 using Module = Modules.BaseModule.Module;
 using EarsideController = Common.SelviTixUiElements.Module.ViewModels.Common.EarsideController;
@@ -138,8 +133,8 @@ namespace Modules.HitModule.ViewModels
             {
                 m_hitSettings.ShownTestSettings.TestsToShow.Add(TestId.Aud);
                 m_hitSettings.ShownTestSettings.TestsToShow.Add(TestId.Hit);
-                m_hitSettings.ShownTestSettings.TestsToShow.Add(TestId.HitEq);
-                m_hitSettings.ShownTestSettings.TestsToShow.Add(TestId.HitAgc);
+                m_hitSettings.ShownTestSettings.TestsToShow.Add(TestId.HitFitting);
+                m_hitSettings.ShownTestSettings.TestsToShow.Add(TestId.HitAuditoryMasking);
             }
             ShownTestSettings = m_hitSettings.ShownTestSettings;
         }
@@ -191,9 +186,9 @@ namespace Modules.HitModule.ViewModels
 
             if (m_hitTestViewModel.ApiOnly == false)
             {
-                var tvm = new HitFittingTestWrapperViewModel(TestId.HitEq, this, null);
+                var tvm = new HitFittingTestWrapperViewModel(TestId.HitFitting, this, null);
                 Tests.Add(tvm);
-                Tests.Add(new HitFittingTestWrapperViewModel(TestId.HitAgc, this, tvm));
+                Tests.Add(new HitFittingTestWrapperViewModel(TestId.HitAuditoryMasking, this, tvm));
             }
             SelectedTest = HitTestViewModel;
         }

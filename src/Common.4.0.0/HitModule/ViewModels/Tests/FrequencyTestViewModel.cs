@@ -5,7 +5,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using Common.Config.TestSettings.Common;
-using Common.Config.TestSettings.FrequencyResponse;
 using Common.Data.Hit.Common;
 using Common.Data.Hit.FrequencyResponse;
 using Common.Interfaces.Core.Hit;
@@ -109,6 +108,7 @@ namespace Modules.HitModule.ViewModels.Tests
 					break;
 				case TestId.Ospl90Level:
 				case TestId.Ospl90Frequency:
+				case TestId.ReferenceGain:
 					m_level = 90;
 					curveTypes = new List<HitCurveType>
 						{
@@ -236,7 +236,7 @@ namespace Modules.HitModule.ViewModels.Tests
 			TestId.FrequencyResponse => HitControl.GetTest<IFrequencyResponseTest>(),
 			TestId.InductionCoil=> HitControl.GetTest<IInductionCoilTest>(),
 			TestId.BatteryCurrent => HitControl.GetTest<IBatteryCurrentTest>(),
-			TestId.CouplerGain or TestId.CouplerSspl => HitControl.GetTest<ICouplerFittingTest>(),
+			TestId.CouplerGain or TestId.CouplerSspl or TestId.HitFitting or TestId.HitAuditoryMasking => HitControl.GetTest<ICouplerFittingTest>(),
 			_ => null
 		};
 

@@ -6,11 +6,9 @@ using System.Windows.Input;
 using Common.Config.TestSettings.Common;
 using Common.Interfaces.Core.RemHit;
 using Common.Interfaces.Enums;
-using Common.Localization.Properties;
 using Seldavex.MvvmTools.Collections;
 using Seldavex.MvvmTools.Collections.Interfaces;
 using Seldavex.MvvmTools.Helpers.Implementations;
-using Modules.BaseModule.ViewModels.Common;
 using Modules.BaseModule.ViewModels.RemHit;
 
 namespace Modules.HitModule.ViewModels.Common
@@ -64,7 +62,7 @@ namespace Modules.HitModule.ViewModels.Common
 
         private bool Filter(SignalType signalType)
         {
-            return (signalType != SignalType.Speech || m_testId != TestId.HitFit) && (SignalFilter == null || SignalFilter(signalType));
+            return (signalType != SignalType.Speech || m_testId != TestId.HitFitting) && (SignalFilter == null || SignalFilter(signalType));
         }
 
         public SignalType SignalType

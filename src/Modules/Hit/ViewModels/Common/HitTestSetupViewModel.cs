@@ -19,7 +19,7 @@ namespace Modules.HitModule.ViewModels.Common
             {
                 case TestId.Calibration:
                     break;
-                case TestId.HitFit:
+                case TestId.HitFitting:
                     m_setupTabs.Insert(0, new GenericSetupTabViewModel(SettingsResources.General_Group, "General", new GlobalSettingsIcon(), hitModuleViewModel.HitSettings.FittingMeasurementSettings));
                     m_setupTabs.Insert(0, new GenericSetupTabViewModel(SettingsResources.View_Group, "View", new Eye(), hitModuleViewModel.HitSettings.HitFittingSettings));
                     m_setupTabs.Insert(0, new FittingSetupViewModel(hitModuleViewModel.FittingSettings, hitModuleViewModel.ModuleController));

@@ -2,10 +2,8 @@ using System.Windows;
 using System.Windows.Controls;
 using Cores.Hit;
 using Common.Interfaces.Enums;
-using Common.Interfaces.Hardware;
 using Common.Localization.Properties;
 using Seldavex.MvvmTools.Helpers.Implementations;
-using Seldavex.MvvmTools.Helpers.Interfaces;
 using Seldavex.MvvmTools.Services.Interfaces;
 using System.Threading.Tasks;
 

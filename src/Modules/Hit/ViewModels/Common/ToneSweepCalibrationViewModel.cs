@@ -1,7 +1,6 @@
 using Common.Data.Hit.Common;
 using Common.Icons;
 using Common.Interfaces.Core.Common;
-using Common.Interfaces.Core.RemHit;
 using Common.Interfaces.Enums;
 using Common.Localization.Properties;
 using Common.SelviTixUiElements.Module.ViewModels.Hit;

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using Common.Interfaces.Enums;
-using Common.Localization.Properties;
 using Seldavex.MvvmTools.Converters;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using Seldavex.MvvmTools.Helpers.Interfaces;

@@ -1,6 +1,5 @@
 using System.Windows;
 using Common.Config.TestSettings.Hit;
-using Common.Data.Common;
 using Common.Data.Hit.AttackRelease;
 using Common.Data.Hit.Common;
 using Common.Interfaces.Core.Hit;
@@ -141,7 +140,7 @@ namespace Modules.HitModule.ViewModels.Tests
 
         protected override FrameworkElement GenerateView()
         {
-            return new AttackReleaseView(this);
+            return new FrequencyResponseView(this);
         }
 
         #endregion

@@ -4,7 +4,6 @@ using System.Windows;
 using Common.Config.TestSettings.Hit;
 using Common.Data.Hit.Common;
 using Common.Data.Hit.HarmonicDistortion;
-using Common.Interfaces.Core.Common;
 using Common.Interfaces.Core.Hit;
 using Common.Interfaces.Enums;
 using Common.SelviTixUiElements.Module.ViewModels.Hit;

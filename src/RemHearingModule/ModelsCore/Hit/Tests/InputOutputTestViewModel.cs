@@ -190,7 +190,7 @@ namespace Modules.HitModule.ViewModels.Tests
 
         protected override FrameworkElement GenerateView()
         {
-            return new InputOutputView(this);
+            return new FrequencyResponseView(this);
         }
         #endregion
     }

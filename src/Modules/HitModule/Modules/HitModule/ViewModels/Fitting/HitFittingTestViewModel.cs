@@ -7,29 +7,20 @@ using System.Windows.Documents;
 using Common;
 using Common.Config.TestSettings.Common;
 using Common.Config.TestSettings.Hit;
-using Common.Data;
 using Common.Data.Hit.Common;
 using Common.Data.Hit.Fitting;
-using Common.Interfaces.Core.Common;
 using Common.Interfaces.Core.Hit;
-using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Setup;
 using Common.Interfaces.Targets;
 using Common.SelviTixUiElements.Module.ViewModels.Hit;
-using Common.SelviTixUiElements.Module.ViewModels.Rem;
 using Common.TargetCalculator;
 using Seldavex.MvvmTools.Collections;
 using Seldavex.MvvmTools.Collections.Interfaces;
-using Seldavex.MvvmTools.Helpers.Implementations;
-using Modules.BaseModule.ViewModels;
-using Modules.BaseModule.Views.BaseModule;
 using Modules.HitModule.ViewModels.Common;
 using Modules.HitModule.ViewModels.Tests;
-using Modules.HitModule.ViewModels.TestSetup;
 using Modules.HitModule.Views.Test;
 using Modules.RemModule.ViewModels.RemCommon;
-using Plugins;
 
 namespace Modules.HitModule.ViewModels.Fitting {
     internal partial class HitFittingTestViewModel : FrequencyTestViewModel, IHitTargetViewModel, ITargetLevelControl {

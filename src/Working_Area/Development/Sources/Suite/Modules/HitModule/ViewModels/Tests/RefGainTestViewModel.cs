@@ -24,9 +24,9 @@ namespace Modules.HitModule.ViewModels.Tests
         #region Construction
 
         public RefGainTestViewModel(HitModuleViewModel hitModuleViewModel, HitTestWrapperViewModel hitTestViewModel)
-            : base(hitModuleViewModel, hitTestViewModel, TestId.REF_GAIN)
+            : base(hitModuleViewModel, hitTestViewModel, TestId.ReferenceGain)
         {
-            m_name = EnumLocalizationConverter.Convert( TestId.REF_GAIN );
+            m_name = EnumLocalizationConverter.Convert( TestId.ReferenceGain );
         }
 
         #endregion
@@ -46,10 +46,10 @@ namespace Modules.HitModule.ViewModels.Tests
 
         private void UpdateHfa()
         {
-            HitProbeCurveData data = (HitProbeCurveData)GetDataSet(TestId.OSPL90)?.FirstOrDefault();
+            HitProbeCurveData data = (HitProbeCurveData)GetDataSet(TestId.Ospl90Level)?.FirstOrDefault();
             HitControl.Ospl90Hfa = HitCurveViewModel.CalculateHfa(data, HitCurveType.OSPL90RAW,
                                                                   HitControl.HearingAid?.HfaFrequencies );
-            data = (HitProbeCurveData)GetDataSet(TestId.FOG_OUT)?.FirstOrDefault();
+            data = (HitProbeCurveData)GetDataSet(TestId.FullOnGain)?.FirstOrDefault();
             HitControl.FogHfa = HitCurveViewModel.CalculateHfa(data, HitCurveType.OSPL90RAW,
                                                                   HitControl.HearingAid?.HfaFrequencies );
 
@@ -58,12 +58,12 @@ namespace Modules.HitModule.ViewModels.Tests
 
         protected override void UpdateDataSet(TestId? testId = null)
         {
-            base.UpdateDataSet(TestId.OSPL90);
+            base.UpdateDataSet(TestId.Ospl90Level);
         }
 
         protected override IHitCurveViewModel CreateCurveViewModel(IHitCurveData dataCurve)
         {
-            return CreateCurveViewModel(dataCurve, CurveType, Earside.Undefined, TestId.OSPL90);
+            return CreateCurveViewModel(dataCurve, CurveType, Earside.NoEarside, TestId.Ospl90Level);
         }
 
         public override void Activate(bool loadDefaults)
