@@ -35,7 +35,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
 
     /// <summary>
     /// A calibration dialog (Start, Stop, Close): Start runs the core's calibration measurement; when the run ends,
-    /// what it measured is stored in the calibration under m_earside and saved.
+    /// what it measured is stored in the calibration under m_earside (the caller saves the calibration to the box).
     /// </summary>
     public abstract class BaseRemCalibrationViewModel : BaseDialogViewModel
     {
@@ -119,7 +119,6 @@ namespace Modules.RemModule.ViewModels.RemCommon
                 {
                     m_hasNewData = false;
                     Store();
-                    m_calibration.Save(m_earside);
                 }
             }
             UpdateCommands();

@@ -7,7 +7,6 @@ using System.Windows;
 using Cores.Hit;
 using Common.Config;
 using Common.Config.TestSettings.Hit;
-using Common.Interfaces.Core.Hit;
 using Common.Interfaces.Core.RemHit;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;

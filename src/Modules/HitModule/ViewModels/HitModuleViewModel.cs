@@ -277,6 +277,7 @@ namespace Modules.HitModule.ViewModels
                     SuiteProps.Dialog.ShowDialog(new ReferenceResponseCalibrationViewModel((IRemHitCore)HitCore, Earside.Ignore));
                 else
                     SuiteProps.Dialog.ShowDialog(new CouplerResponseCalibrationViewModel(HitCore, HitCore.HitCalibration));
+                new SaveHitCalibrationDialog(m_hitControl, m_moduleController.DialogHelper).SaveToEprom();
 
             }
             catch (Exception ex)
@@ -293,6 +294,7 @@ namespace Modules.HitModule.ViewModels
             {
                 SelectedTest?.Deactivate(true);
                 SuiteProps.Dialog.ShowDialog(new HitMicCalibrationViewModel(HitCore, HitCore.HitCalibration));
+                new SaveHitCalibrationDialog(m_hitControl, m_moduleController.DialogHelper).SaveToEprom();
                 SelectedTest?.Activate(true);
                 return;
             }
@@ -352,6 +354,7 @@ namespace Modules.HitModule.ViewModels
             SelectedTest?.Deactivate(true);
 
             m_moduleController.DialogHelper.ShowDialog(new HitSpeakerCalibrationViewModel(m_hitControl.HitCore));
+            new SaveHitCalibrationDialog(m_hitControl, m_moduleController.DialogHelper).SaveToEprom();
 
             SelectedTest?.Activate(true);
         }

@@ -250,6 +250,9 @@ namespace Modules.HitModule.ViewModels.Common
 
         private void UpdateFinalResult()
         {
+            var curves = new[] { CouplerCurve, SpeakerCurve, ToneSweepCurve, LevelSweepCurve };
+            FinalResult = curves.Any(c => c.OverrideColor == m_failColor) ? Resources.Fail
+                : curves.All(c => c.OverrideColor == m_passColor) ? Resources.Pass : null;
         }
 
         private void UpdateCommands()
@@ -291,6 +294,7 @@ namespace Modules.HitModule.ViewModels.Common
         {
             curveVm.Comment = $"{(pass ? Resources.Pass : Resources.Fail)}, {Resources.Deviation}: {deviation:N1} {Resources.dB}";
             curveVm.OverrideColor = pass ? m_passColor : m_failColor;
+            UpdateFinalResult();
         }
 
         private bool Validate()
