@@ -32,7 +32,7 @@ namespace HitHost
             }
             AccessManager.SignIn(access);
 
-            var module = (Module)new ModuleCreator().CreateModule(controller);
+            var module = new ModuleCreator().CreateModule(controller);
             var parameters = args.Where((a, i) => accessIndex < 0 || (i != accessIndex && i != accessIndex + 1)).ToArray();
             if (parameters.Length > 0)
             {

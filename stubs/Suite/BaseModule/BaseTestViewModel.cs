@@ -4,13 +4,11 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Data;
 using System.Windows.Input;
-using Common.Interfaces.Core.RemHit;
 using Common.Interfaces.Enums;
 using Common.Interfaces.ModuleInterface;
 using Common.Interfaces.Setup;
 using Common.SelviTixUiElements.Module.ViewModels.Common;
 using Modules.BaseModule.ViewModels.Common;
-using Seldavex.MvvmTools.Collections.Interfaces;
 using Seldavex.MvvmTools.Helpers.Implementations;
 
 namespace Modules.BaseModule.ViewModels
@@ -223,19 +221,9 @@ namespace Modules.BaseModule.ViewModels.BaseTest
 
 namespace Modules.BaseModule.ViewModels.RemHit
 {
-    /// <summary>Choice of the test signal of a REM or HIT test.</summary>
+    /// <summary>Choice of the test signal of a REM or HIT test (the module only hands it on).</summary>
     public interface ISignalsViewModel : INotifyPropertyChanged
     {
-        SignalType SignalType { get; set; }
-        IObservableCollection<SignalType> Signals { get; }
-        bool IsActive { get; set; }
-        ITestSignal TestSignal { get; set; }
-        bool IsSubSignalVisible { get; }
-        bool IsFilePlayerVisible { get; }
-        bool IsCdPlayerVisible { get; }
-        MediaPlayerViewModel FilePlayerViewModel { get; }
-        MediaPlayerViewModel CdPlayerViewModel { get; }
-        ICommand SignalsSetupCommand { get; }
     }
 
     /// <summary>A player of sound files or CDs (the HIT module has none).</summary>

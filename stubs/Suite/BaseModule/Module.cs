@@ -64,7 +64,6 @@ namespace Modules.BaseModule
 
     public class KeyboardOverrider : IKeyboardOverrider
     {
-        public bool IsOverriding { get; set; }
     }
 
     /// <summary>

@@ -1,7 +1,6 @@
 // Stand-in for the suite's settings pages: setup tabs showing a plain form generated over a settings object.
 using System;
 using System.Collections;
-using System.Linq;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;

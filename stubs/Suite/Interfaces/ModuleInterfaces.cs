@@ -12,10 +12,7 @@ namespace Common.Interfaces.ModuleInterface
     /// <summary>A module as the host sees it.</summary>
     public interface IModule
     {
-        ModuleId ModuleId { get; }
-        FrameworkElement Icon { get; }
         FrameworkElement View { get; }
-        bool IsAvailable { get; }
         object Parameters { get; set; }
         string HelpFile { get; }
         void Activate();
@@ -38,10 +35,9 @@ namespace Common.Interfaces.ModuleInterface
         IHardware GetHardware(ModuleId moduleId);
     }
 
-    /// <summary>While IsOverriding is set, the host does not turn key presses into module commands.</summary>
+    /// <summary>Takes the host's keys from the module while set (the HIT module only hands it on).</summary>
     public interface IKeyboardOverrider
     {
-        bool IsOverriding { get; set; }
     }
 
     /// <summary>The ear a module or test works on.</summary>

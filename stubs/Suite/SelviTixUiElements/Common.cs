@@ -1,6 +1,5 @@
 // Stand-in for the suite's curve support classes: colour pool, legend items and the earside controller.
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Linq;
 using System.Windows.Input;
 using System.Windows.Media;

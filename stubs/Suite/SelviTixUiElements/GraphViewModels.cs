@@ -1,7 +1,6 @@
 // Stand-in for the suite's HIT graph view models: which curves a graph shows and how its axes are set.
 using System.ComponentModel;
 using Common.Interfaces.Enums;
-using Common.SelviTixUiElements.Module.ViewModels.Hit.AttackRelease;
 using Seldavex.MvvmTools.Collections.Interfaces;
 using Seldavex.MvvmTools.Helpers.Implementations;
 

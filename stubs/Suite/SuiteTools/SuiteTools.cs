@@ -1,5 +1,4 @@
 // Stand-in for the suite's tools: service registry, dialogs and message boxes, data state, sign-in level and hearing aids.
-using System;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;

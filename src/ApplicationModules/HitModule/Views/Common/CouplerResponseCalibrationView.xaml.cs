@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using Modules.HitModule.ViewModels;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media.Animation;
 
