@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using Common.Interfaces.Enums;
 using Common.SuiteTools;
+using Cores.Hit;
 using Modules.BaseModule;
 using Modules.HitModule;
 using Seldavex.MvvmTools.Converters;
@@ -48,11 +49,15 @@ namespace HitHost
                 item.Click += (sender, e) => module.ExecuteCommand(command);
                 commands.Items.Add(item);
             }
+            // Taking the hearing aid out of the box's coupler, e.g. for the HIT box verification.
+            var box = (HitBox)controller.GetHardware(ModuleId.Hit);
+            var inCoupler = new MenuItem { Header = "Hearing aid in the coupler", IsCheckable = true, IsChecked = box.HearingAidInCoupler };
+            inCoupler.Click += (sender, e) => box.HearingAidInCoupler = inCoupler.IsChecked;
             var help = new MenuItem { Header = "Help file" };
             help.Click += (sender, e) => MessageBox.Show(module.HelpFile ?? "No help file for this test.", "Help");
 
             var panel = new DockPanel();
-            var menu = new Menu { Items = { commands, help } };
+            var menu = new Menu { Items = { commands, inCoupler, help } };
             DockPanel.SetDock(menu, Dock.Top);
             panel.Children.Add(menu);
             panel.Children.Add(module.View);

@@ -74,6 +74,9 @@ namespace Cores.Hit
 
         public bool IsSimulated => false;
 
+        /// <summary>False while the user has taken the hearing aid out: the box then measures its own path.</summary>
+        public bool HearingAidInCoupler { get; set; } = true;
+
         public T GetInterface<T>() where T : class => this as T;
     }
 
@@ -320,12 +323,12 @@ namespace Cores.Hit
             ResetState();
         }
 
+        /// <summary>Every test is reset before any change is raised, so that no handler sees a half-reset box.</summary>
         public void ResetState()
         {
-            foreach (HitTest test in m_tests.Values)
+            foreach (var (test, propertyName) in m_tests.Values.Cast<HitTest>().SelectMany(test => test.Reset()).ToList())
             {
-                test.TestState = HitTestState.Stopped;
-                test.Progress = 0;
+                test.Notify(propertyName);
             }
         }
 
@@ -401,10 +404,14 @@ namespace Cores.Hit
 
         internal static ProbePoint Nearest(ProbePoint[] points, int frequency) => points.OrderBy(p => Math.Abs(p.Frequency - frequency)).First();
 
+        /// <summary>True level in the coupler: the hearing aid's output, or the input itself while the aid is out.</summary>
+        internal double Output(int frequency, double input, double drive) =>
+            (m_hardware as HitBox)?.HearingAidInCoupler == false ? input : HearingAid.Output(frequency, input, drive);
+
         /// <summary>Measures the hearing aid at one frequency: reading at the reference microphone, drive seen by its compressor.</summary>
         internal ProbePoint Probe(int frequency, double reading, double drive) =>
             new ProbePoint(frequency, reading + 0.3 * Jitter(),
-                CouplerReading(frequency, HearingAid.Output(frequency, reading - RefError, drive - RefError)));
+                CouplerReading(frequency, Output(frequency, reading - RefError, drive - RefError)));
 
         /// <summary>Regulates the speaker until the reference microphone reads the level; nothing to do when precalibrated.</summary>
         internal IEnumerable<double> Adjust(HitTest test, double level)

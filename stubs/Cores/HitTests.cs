@@ -16,6 +16,7 @@ namespace Cores.Hit
         private HitTestState m_testState;
         private bool m_isRunning;
         private double m_progress;
+        private bool m_continuous;
 
         protected HitTest(HitControl control, double level)
         {
@@ -66,6 +67,9 @@ namespace Cores.Hit
 
         protected HearingAid HearingAid => m_control.HearingAid;
 
+        /// <summary>True while a continuous run lasts; a Start during it ends the run in one finite measurement.</summary>
+        protected bool Continuous => m_continuous;
+
         protected int Bands => m_control.OctaveBands ?? 12;
 
         internal void SetRunning(bool isRunning)
@@ -74,9 +78,22 @@ namespace Cores.Hit
             Notify(nameof(IsRunning));
         }
 
-        public void Start() => m_control.Run(this, Steps(false));
+        /// <summary>Measures once; during a continuous run of this test, that run goes on into one finite measurement.</summary>
+        public void Start()
+        {
+            bool continuing = m_isRunning && m_continuous;
+            m_continuous = false;
+            if (!continuing)
+            {
+                m_control.Run(this, Steps());
+            }
+        }
 
-        public void StartMsc() => m_control.Run(this, Steps(true));
+        public void StartMsc()
+        {
+            m_continuous = true;
+            m_control.Run(this, Steps());
+        }
 
         public void Stop()
         {
@@ -87,13 +104,13 @@ namespace Cores.Hit
         }
 
         /// <summary>The measuring steps after the level is regulated, each yielding the progress; continuous runs last until stopped.</summary>
-        protected abstract IEnumerable<double> Measure(bool continuous);
+        protected abstract IEnumerable<double> Measure();
 
         /// <summary>A precalibration run when one is due, else the level regulation followed by the measurement.</summary>
-        private IEnumerable<double> Steps(bool continuous) =>
+        private IEnumerable<double> Steps() =>
             this is IHitTestPrecalibrator && Precalibrator.IsActive && !Precalibrator.IsCalibrated
                 ? m_control.Precalibrate(this, Level)
-                : m_control.Adjust(this, Level).Concat(Measure(continuous));
+                : m_control.Adjust(this, Level).Concat(Measure());
 
         protected void RaiseLiveData(ProbePoint[] points) => LiveDataReady?.Invoke(points);
 
@@ -109,7 +126,22 @@ namespace Cores.Hit
         protected static int[] FrequenciesOr(IList<int> frequencies, IList<int> defaults) =>
             (frequencies?.Count > 0 ? frequencies : defaults?.Count > 0 ? defaults : new[] { 2000 }).ToArray();
 
-        private void Notify(string propertyName)
+        /// <summary>Stopped with no progress, without raising; returns the changes to raise once every test is reset.</summary>
+        internal IEnumerable<(HitTest, string)> Reset()
+        {
+            if (m_testState != HitTestState.Stopped)
+            {
+                m_testState = HitTestState.Stopped;
+                yield return (this, nameof(TestState));
+            }
+            if (m_progress != 0)
+            {
+                m_progress = 0;
+                yield return (this, nameof(TestProgress));
+            }
+        }
+
+        internal void Notify(string propertyName)
         {
             OnPropertyChanged(propertyName);
             m_control.RaiseTestPropertyChanged(this, propertyName);
@@ -128,10 +160,10 @@ namespace Cores.Hit
         protected virtual ProbePoint MeasureAt(int frequency) =>
             m_control.Probe(frequency, m_control.Reading(IsTone ? SignalType.Tone : SignalType, Level, frequency, Bands, m_control.IsPrecalibrated(this)), Level);
 
-        protected override IEnumerable<double> Measure(bool continuous)
+        protected override IEnumerable<double> Measure()
         {
             TestState = HitTestState.Measuring;
-            for (double t = HitControl.Tick; continuous && this is IHitTestFrequency; t += HitControl.Tick)
+            for (double t = HitControl.Tick; Continuous && this is IHitTestFrequency; t += HitControl.Tick)
             {
                 m_control.SetAveraging(t);
                 RaiseLiveData(new[] { MeasureAt(Frequency) });
@@ -166,7 +198,7 @@ namespace Cores.Hit
                     }
                 }
             }
-            while (continuous);
+            while (Continuous);
             Complete(points);
         }
     }
@@ -223,7 +255,7 @@ namespace Cores.Hit
         protected override ProbePoint MeasureAt(int frequency)
         {
             double equivalent = Level + 6 * Math.Min(0, Math.Log2(frequency / 1000.0));
-            return new ProbePoint(frequency, Level, m_control.CouplerReading(frequency, HearingAid.Output(frequency, equivalent, Level)));
+            return new ProbePoint(frequency, Level, m_control.CouplerReading(frequency, m_control.Output(frequency, equivalent, Level)));
         }
     }
 
@@ -253,9 +285,9 @@ namespace Cores.Hit
         {
             get
             {
-                double? ospl = m_control.Ospl90Hfa - 77;
-                double? fog = m_control.FogHfa - 17;
-                return ospl.HasValue && fog.HasValue ? Math.Min(ospl.Value, fog.Value) : ospl ?? fog;
+                double? rtg = m_control.Ospl90Hfa - 77;
+                double? fullOnGain = m_control.FogHfa - m_control.GetTest<IFullOnGainTest>().Level;
+                return rtg == null || fullOnGain < rtg + 17 ? fullOnGain - 17 : rtg;
             }
         }
 
@@ -265,7 +297,7 @@ namespace Cores.Hit
             private set { SetProperty(value, ref m_gain); }
         }
 
-        protected override IEnumerable<double> Measure(bool continuous)
+        protected override IEnumerable<double> Measure()
         {
             Gain = null;
             TestState = HitTestState.Measuring;
@@ -291,7 +323,7 @@ namespace Cores.Hit
 
         public IList<ThdResult> ResultThd { get; private set; } = new List<ThdResult>();
 
-        protected override IEnumerable<double> Measure(bool continuous)
+        protected override IEnumerable<double> Measure()
         {
             int[] frequencies = FrequenciesOr(Frequencies, new[] { 500, 800, 1600 });
             int harmonics = Math.Max(2, HarmonicNumber);
@@ -329,7 +361,7 @@ namespace Cores.Hit
 
         public double? ResultHfa50 { get; private set; }
 
-        protected override IEnumerable<double> Measure(bool continuous)
+        protected override IEnumerable<double> Measure()
         {
             ResultEin = ResultHfa50 = null;
             TestState = HitTestState.Measuring;
@@ -342,7 +374,7 @@ namespace Cores.Hit
             var noise = m_control.Grid(200, m_control.MaxFrequency, Bands).Select(f =>
             {
                 double output = m_control.CouplerReading(f, HearingAid.NoiseOutput(f));
-                return new ProbePoint(f, output - (HearingAid.Output(f, input, input) - input), output);
+                return new ProbePoint(f, output - (m_control.Output(f, input, input) - input), output);
             }).ToArray();
             yield return 100;
             ResultHfa50 = hfa50;
@@ -371,7 +403,7 @@ namespace Cores.Hit
 
         public new ProbePoint[][] ResultData { get; private set; }
 
-        protected override IEnumerable<double> Measure(bool continuous)
+        protected override IEnumerable<double> Measure()
         {
             int[] frequencies = FrequenciesOr(Frequencies, HearingAid.AgcFrequencies);
             double step = LevelStep > 0 ? LevelStep : 5;
@@ -427,7 +459,7 @@ namespace Cores.Hit
 
         public IList<AttackReleaseResult> ResultAttackRelease { get; private set; } = new List<AttackReleaseResult>();
 
-        protected override IEnumerable<double> Measure(bool continuous)
+        protected override IEnumerable<double> Measure()
         {
             int[] frequencies = FrequenciesOr(Frequencies, HearingAid.AgcFrequencies);
             var results = new List<AttackReleaseResult>();
@@ -457,7 +489,7 @@ namespace Cores.Hit
                 double t = (i - c_before) * dt;
                 double input = (t < 0 ? from : to) - error;
                 double drive = t < 0 ? from : timeConstant > 0 ? to + (from - to) * Math.Exp(-t / timeConstant) : to;
-                double output = m_control.CouplerReading(frequency, HearingAid.Output(frequency, input, drive - error));
+                double output = m_control.CouplerReading(frequency, m_control.Output(frequency, input, drive - error));
                 return new ProbePoint(frequency, i * dt, output) { Gain = output - input - error };
             }).ToArray();
             double final = points[points.Length - 1].Output;

@@ -141,11 +141,28 @@ namespace Common.SuiteTools
         }
     }
 
-    /// <summary>The hearing aid fitted on each ear.</summary>
+    /// <summary>The hearing aid fitted on each ear: the selected one at first; a change of its settings is that ear's change.</summary>
     public class HearingAidManager : PropertyChangeHelper
     {
         private HearingAidSettings m_leftHearingAid;
         private HearingAidSettings m_rightHearingAid;
+
+        public HearingAidManager()
+        {
+            var selected = new HearingAidViewModel().SelectedHearingAid;
+            m_leftHearingAid = m_rightHearingAid = selected;
+            selected.PropertyChanged += (sender, e) =>
+            {
+                if (sender == m_leftHearingAid)
+                {
+                    OnPropertyChanged(nameof(LeftHearingAid));
+                }
+                if (sender == m_rightHearingAid)
+                {
+                    OnPropertyChanged(nameof(RightHearingAid));
+                }
+            };
+        }
 
         public HearingAidSettings LeftHearingAid { get => m_leftHearingAid; set => SetProperty(value, ref m_leftHearingAid); }
 
