@@ -120,7 +120,7 @@ namespace Common.Interfaces.Core.Hit
     {
     }
 
-    public interface IBatteryCurrentTest : IHitTest, IHitTestLiveData, IHitTestProbePointsResult
+    public interface IBatteryCurrentTest : IHitTest, IHitTestLevel, IHitTestLiveData, IHitTestProbePointsResult
     {
         bool IsBatteryPillAvailable { get; }
     }

@@ -194,8 +194,11 @@ namespace Modules.HitModule.ViewModels
 
     protected virtual void SetDataConditions(HitDataConditions conditions)
     {
-      conditions.Level = Level;
-      conditions.Frequency = HitTest is IHitTestFrequency ? Frequency : null;
+      conditions.Level = HitTest is IHitTestLevel ? Level : null;
+      if (HitTest is IHitTestFrequency)
+      {
+        conditions.Frequency = Frequency;
+      }
       if (HitTest is IHitTestSignal signalTest)
       {
         conditions.SignalType = signalTest.SignalType;

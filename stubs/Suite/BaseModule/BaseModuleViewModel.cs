@@ -46,7 +46,14 @@ namespace Modules.BaseModule.ViewModels
                 t => m_shownTestSettings == null || m_shownTestSettings.TestsToShow.Contains(t.TestId));
             foreach (var session in m_session)
             {
-                session.CollectionChanged += (s, e) => DatabaseManager.HasData = m_session.Any(n => n.Count > 0);
+                session.CollectionChanged += (s, e) =>
+                {
+                    foreach (var dataSet in e.NewItems?.OfType<INotifyPropertyChanged>() ?? Enumerable.Empty<INotifyPropertyChanged>())
+                    {
+                        dataSet.PropertyChanged += (d, a) => UpdateHasData();
+                    }
+                    UpdateHasData();
+                };
             }
             ShowSetupCommand = new ManualCommand(() => SelectedSetup = GenerateGeneralSetup());
             ShowTestSetupCommand = new ManualCommand(() => SelectedSetup = SelectedTest?.Setup, () => SelectedTest?.Setup != null);
@@ -55,6 +62,9 @@ namespace Modules.BaseModule.ViewModels
         }
 
         public IModuleController ModuleController => m_moduleController;
+
+        /// <summary>The suite holds data while any data set of a session holds data.</summary>
+        private void UpdateHasData() => DatabaseManager.HasData = m_session.Any(session => session.Any(dataSet => dataSet.HasData));
 
         public ObservableCollection<BaseTestViewModel> Tests => m_tests;
 
@@ -256,12 +266,14 @@ namespace Modules.BaseModule.ViewModels
             var setupView = Tabs("SelectedSetup.SetupTabs", "SelectedSetup.SelectedSetupTab", nameof(ISetupTab.Header));
             var content = new ContentControl { Content = testView };
             Children.Add(content);
+            // No selection while the selected test is not among the shown tests, so that picking any shown test returns to it.
+            void ShowSelection() => tests.SelectedItem = viewModel.ShownTests.Contains(viewModel.SelectedTest) ? viewModel.SelectedTest : null;
             viewModel.PropertyChanged += (s, e) =>
             {
-                tests.SelectedItem = viewModel.SelectedTest;
+                ShowSelection();
                 content.Content = viewModel.IsShowingSetup ? setupView : testView;
             };
-            tests.SelectedItem = viewModel.SelectedTest;
+            ShowSelection();
         }
 
         private void BuildActions()

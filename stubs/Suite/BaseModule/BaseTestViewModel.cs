@@ -9,6 +9,7 @@ using Common.Interfaces.ModuleInterface;
 using Common.Interfaces.Setup;
 using Common.SelviTixUiElements.Module.ViewModels.Common;
 using Modules.BaseModule.ViewModels.Common;
+using Seldavex.MvvmTools.Converters;
 using Seldavex.MvvmTools.Helpers.Implementations;
 
 namespace Modules.BaseModule.ViewModels
@@ -46,7 +47,8 @@ namespace Modules.BaseModule.ViewModels
 
         public TestId TestId { get => m_testId; set => SetProperty(value, ref m_testId); }
 
-        public string Name => m_name;
+        /// <summary>The given name, else the TestId's readable name.</summary>
+        public string Name => m_name ?? EnumLocalizationConverter.Convert(m_testId);
 
         public FrameworkElement View => m_view ?? (m_view = GenerateView());
 

@@ -1,6 +1,8 @@
 // Stand-in for the suite's settings pages: setup tabs showing a plain form generated over a settings object.
 using System;
 using System.Collections;
+using System.Globalization;
+using System.Linq;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
@@ -17,7 +19,8 @@ namespace Common.SettingsUi
 {
     /// <summary>
     /// A setup tab over a settings object: bool → CheckBox, enum → ComboBox, number/string → TextBox (two-way bound),
-    /// a read-only list of enum values → a CheckBox per value. A settings object that is itself a tab shows its view.
+    /// a read-only list of enum values → a CheckBox per value, a read-only list of numbers → a TextBox ("500, 1000").
+    /// A settings object that is itself a tab shows its view.
     /// </summary>
     public class GenericSetupTabViewModel : ISetupTab
     {
@@ -73,9 +76,11 @@ namespace Common.SettingsUi
             if (property.SetMethod == null || !property.SetMethod.IsPublic)
             {
                 var itemType = type.IsGenericType ? type.GetGenericArguments()[0] : null;
-                return property.GetValue(source) is IList list && itemType != null && itemType.IsEnum
-                    ? CreateChecklist(list, itemType)
-                    : null;
+                if (!(property.GetValue(source) is IList list) || itemType == null)
+                {
+                    return null;
+                }
+                return itemType.IsEnum ? CreateChecklist(list, itemType) : itemType == typeof(int) ? CreateNumberList(list) : null;
             }
             FrameworkElement editor;
             DependencyProperty target;
@@ -120,6 +125,27 @@ namespace Common.SettingsUi
                 panel.Children.Add(box);
             }
             return panel;
+        }
+
+        /// <summary>The numbers separated by commas; leaving the box writes a list of numbers back, other text is refused.</summary>
+        private static FrameworkElement CreateNumberList(IList list)
+        {
+            var box = new TextBox();
+            void Show() => box.Text = string.Join(", ", list.Cast<int>());
+            Show();
+            box.LostKeyboardFocus += (s, e) =>
+            {
+                var numbers = box.Text.Split(new[] { ',', ';', ' ' }, StringSplitOptions.RemoveEmptyEntries)
+                    .Select(part => int.TryParse(part, NumberStyles.Integer, CultureInfo.CurrentCulture, out int number) ? number : (int?)null)
+                    .ToList();
+                if (numbers.Count > 0 && numbers.All(number => number.HasValue))
+                {
+                    list.Clear();
+                    numbers.ForEach(number => list.Add(number.Value));
+                }
+                Show();
+            };
+            return box;
         }
     }
 }

@@ -13,6 +13,7 @@ namespace Common.Interfaces.Data
     {
         TestId TestId { get; }
         ISession Session { get; set; }
+        bool HasData { get; }
     }
 
     /// <summary>The data sets measured on one ear.</summary>

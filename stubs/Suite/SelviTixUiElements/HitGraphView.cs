@@ -1,4 +1,4 @@
-// Stand-in for the suite's HIT graph renderer: a plain control drawing each curve as a polyline.
+// Stand-in for the suite's HIT graph renderer: a plain control drawing each curve as a polyline (a mark for one point).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -160,6 +160,10 @@ namespace Common.SelviTixUiElements.Module.Views.Hit
                 if (curve.IsFrequencyBar)
                 {
                     points.ForEach(p => dc.DrawLine(pen, new Point(p.X, area.Bottom), p));
+                }
+                else if (points.Count == 1)
+                {
+                    dc.DrawEllipse(pen.Brush, null, points[0], 3 + pen.Thickness, 3 + pen.Thickness);
                 }
                 else if (points.Count > 0)
                 {
