@@ -404,9 +404,11 @@ namespace Cores.Hit
 
         internal static ProbePoint Nearest(ProbePoint[] points, int frequency) => points.OrderBy(p => Math.Abs(p.Frequency - frequency)).First();
 
+        internal bool HearingAidInCoupler => (m_hardware as HitBox)?.HearingAidInCoupler != false;
+
         /// <summary>True level in the coupler: the hearing aid's output, or the input itself while the aid is out.</summary>
         internal double Output(int frequency, double input, double drive) =>
-            (m_hardware as HitBox)?.HearingAidInCoupler == false ? input : HearingAid.Output(frequency, input, drive);
+            HearingAidInCoupler ? HearingAid.Output(frequency, input, drive) : input;
 
         /// <summary>Measures the hearing aid at one frequency: reading at the reference microphone, drive seen by its compressor.</summary>
         internal ProbePoint Probe(int frequency, double reading, double drive) =>

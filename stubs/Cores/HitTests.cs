@@ -422,7 +422,7 @@ namespace Cores.Hit
                     TestState = HitTestState.Measuring;
                     m_control.SetAveraging(0.5);
                     var point = m_control.Probe(frequencies[i], level, level);
-                    if (UseTrueRms)
+                    if (UseTrueRms && m_control.HearingAidInCoupler)
                     {
                         double input = level - m_control.RefError;
                         point.Output += 10 * Math.Log10(1 + Math.Pow(HearingAid.Thd(frequencies[i], input, input, 5) / 100, 2));
