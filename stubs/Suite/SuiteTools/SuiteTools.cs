@@ -126,18 +126,10 @@ namespace Common.SuiteTools
 
         public static AccessLevel CurrentAccessLevel { get; private set; } = AccessLevel.User;
 
-        /// <summary>The highest level signed in during this run.</summary>
-        public static AccessLevel HighestAccessLevel { get; private set; } = AccessLevel.User;
-
         public static void SignIn(AccessLevel level)
         {
             CurrentAccessLevel = level;
             PropertyChanged?.Invoke(null, new PropertyChangedEventArgs(nameof(CurrentAccessLevel)));
-            if (level > HighestAccessLevel)
-            {
-                HighestAccessLevel = level;
-                PropertyChanged?.Invoke(null, new PropertyChangedEventArgs(nameof(HighestAccessLevel)));
-            }
         }
     }
 

@@ -208,12 +208,13 @@ namespace Modules.HitModule.ViewModels
             }
             set
             {
-                Precalibrator.IsActive = value;
+                if (Precalibrator != null)
+                    Precalibrator.IsActive = value;
                 OnPropertyChanged(nameof(UsePrecalibration));
             }
         }
 
-        protected bool CanStartPrecalibration => !(Hardware?.Device.IsSimulated ?? false) && m_selectedTest?.IsRunning == false;
+        protected bool CanStartPrecalibration => Precalibrator != null && !(Hardware?.Device.IsSimulated ?? false) && m_selectedTest?.IsRunning == false;
 
         protected void StartPrecalibration()
         {
@@ -230,8 +231,8 @@ namespace Modules.HitModule.ViewModels
         /// </summary>
         public bool IsSignalEnabled
         {
-            get { return m_isLevelEnabled && !IsBatchRunning && !(m_selectedTest?.IsLevelFixed ?? false); }
-            set { SetProperty(value, ref m_isLevelEnabled); }
+            get { return m_isSignalEnabled && !IsBatchRunning && !(m_selectedTest?.IsSignalFixed ?? false); }
+            set { SetProperty(value, ref m_isSignalEnabled); }
         }
 
         /// <summary>
@@ -267,7 +268,7 @@ namespace Modules.HitModule.ViewModels
                 }
             }
 
-            if (Precalibrator.IsActive)
+            if (Precalibrator?.IsActive == true)
             {
                 // If the precal is already done, disable the level buttons during precal.
                 if (!Precalibrator.Recalibrate && Precalibrator.IsCalibrated)
@@ -337,8 +338,11 @@ namespace Modules.HitModule.ViewModels
                     break;
 
                 case nameof(m_hitModuleViewModel.HitCore):
-                    (m_hitModuleViewModel.HitCore as IRemHitCore).LevelRegulator.NewRms -= OnNewRefRmsAvailable;
-                    (m_hitModuleViewModel.HitCore as IRemHitCore).LevelRegulator.NewRms += OnNewRefRmsAvailable;
+                    if (m_hitCore is IRemHitCore oldHitCore)
+                        oldHitCore.LevelRegulator.NewRms -= OnNewRefRmsAvailable;
+                    m_hitCore = m_hitModuleViewModel.HitCore;
+                    if (m_hitCore is IRemHitCore remHitCore)
+                        remHitCore.LevelRegulator.NewRms += OnNewRefRmsAvailable;
                     break;
             }
         }
@@ -401,6 +405,7 @@ namespace Modules.HitModule.ViewModels
                 }
 
                 OnPropertyChanged(nameof(IsLevelEnabled));
+                OnPropertyChanged(nameof(IsSignalEnabled));
                 OnPropertyChanged(nameof(IsPrecalibrationSupported));
 
                 UpdateCommands();
@@ -460,8 +465,10 @@ namespace Modules.HitModule.ViewModels
                 case nameof(BaseHitTestViewModel.IsRunning):
                     UpdateCommands();
                     if (!m_selectedTest.IsRunning)
+                    {
                         m_autoStop = false;
-                    IsLevelEnabled = true;
+                        IsLevelEnabled = true;
+                    }
 
                     OnIsRunningChanged(m_selectedTest.IsRunning);
 
@@ -536,6 +543,7 @@ namespace Modules.HitModule.ViewModels
             else if (newLevel < c_minLevel)
                 newLevel = c_minLevel;
             Level = newLevel;
+            UpdateCommands();
         }
 
         public double RefMicRms
@@ -557,6 +565,7 @@ namespace Modules.HitModule.ViewModels
         protected bool m_autoStop;
         protected double m_refMicRms;
         protected bool m_isLevelEnabled = true;
+        protected bool m_isSignalEnabled = true;
 
         #endregion
         // --------------------------------------------------------------

@@ -235,7 +235,7 @@ namespace Modules.HitModule.ViewModels
         {
             get
             {
-                if (AccessManager.HighestAccessLevel.CanCalibrate() || (KeyboardHelper.IsCtrlShiftTabDown && KeyboardHelper.IsKeyDown(Key.C)))
+                if (AccessManager.CurrentAccessLevel.CanCalibrate() || (KeyboardHelper.IsCtrlShiftTabDown && KeyboardHelper.IsKeyDown(Key.C)))
                     return RemHitCore?.CanStart ?? false;
 
                 return false;

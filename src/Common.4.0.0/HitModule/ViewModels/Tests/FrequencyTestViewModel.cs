@@ -39,12 +39,13 @@ namespace Modules.HitModule.ViewModels.Tests
 		{
 			m_hitModuleViewModel.PropertyChanged += OnHitModuleViewModelPropertyChanged;
 
-			m_test = HitTest;
-
 			if (m_testId == TestId.None)
 			{
 				TestId = TestId.FrequencyResponse;
+				InitCurveType();
 			}
+
+			m_test = HitTest;
 
 			m_graphViewModel = CreateGraphViewModel();
 			m_graphViewModel.MaxFrequency = MeasurementSettings.MaxFrequency;
@@ -236,7 +237,7 @@ namespace Modules.HitModule.ViewModels.Tests
 			TestId.FrequencyResponse => HitControl.GetTest<IFrequencyResponseTest>(),
 			TestId.InductionCoil=> HitControl.GetTest<IInductionCoilTest>(),
 			TestId.BatteryCurrent => HitControl.GetTest<IBatteryCurrentTest>(),
-			TestId.CouplerGain or TestId.CouplerSspl or TestId.HitFitting or TestId.HitAuditoryMasking => HitControl.GetTest<ICouplerFittingTest>(),
+			TestId.CouplerGain or TestId.CouplerSspl or TestId.HitFitting or TestId.HitAuditoryMasking or TestId.DXOaeTuning => HitControl.GetTest<ICouplerFittingTest>(),
 			_ => null
 		};
 
@@ -283,7 +284,7 @@ namespace Modules.HitModule.ViewModels.Tests
 
 		public override void ToggleCurveType()
 		{
-			if (CurveTypes?.Count <= 1)
+			if ((CurveTypes?.Count ?? 0) <= 1)
 			{
 				return;
 			}

@@ -325,9 +325,9 @@ namespace Modules.HitModule.ViewModels.Common
                     SetCurveResult(ToneSweepCurve, success, extrema);
                     break;
                 case TestPhase.LevelSweep:
-                    if (LevelSweepCurve.HitProbeCurveData?.Points == null) return false;
+                    if (LevelSweepCurve.InputOutputDataCurve?.Points == null) return false;
                     //maximum abs deviation
-                    extrema = LevelSweepCurve.HitProbeCurveData.Points.Max(p => Math.Abs(p.Gain));
+                    extrema = LevelSweepCurve.InputOutputDataCurve.Points.Max(p => Math.Abs(p.Gain));
 
                     success = extrema <= c_deviation;
                     SetCurveResult(LevelSweepCurve, success, extrema);
@@ -369,7 +369,7 @@ namespace Modules.HitModule.ViewModels.Common
                     ToneSweepCurve.HitProbeCurveData.Points = NormalizeInput(points);
                     break;
                 case TestPhase.LevelSweep:
-                    LevelSweepCurve.HitProbeCurveData.Points = points.Select(p => new ProbePoint(ref p)).ToArray();
+                    LevelSweepCurve.InputOutputDataCurve.Points = points.Select(p => new ProbePoint(ref p)).ToArray();
                     break;
             }
         }

@@ -6,6 +6,7 @@ using Common.Localization.Properties;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using Seldavex.MvvmTools.Services.Interfaces;
 using System.Threading.Tasks;
+using Common.SuiteTools;
 
 namespace Modules.HitModule.ViewModels.Common
 {
@@ -54,7 +55,8 @@ namespace Modules.HitModule.ViewModels.Common
             lock (this)
             {
                 m_saving = true;
-                m_hitControl.HitCore.HitCalibration.Save(Earside.Both);
+                if (m_hitControl.HitCore.HitCalibration.Save(Earside.Both) == false)
+                    SuiteProps.ErrorMessageBox("Error while saving to EPROM");
                 m_saving = false;
                 CloseCommand.Execute(null);
             }

@@ -51,6 +51,7 @@ namespace Modules.HitModule.ViewModels.Common
         protected override void Deactivate()
         {
             HitCore.PropertyChanged -= OnHitCorePropertyChanged;
+            HitCore.OnStableData -= OnStablePoints;
         }
 
         private void Start()

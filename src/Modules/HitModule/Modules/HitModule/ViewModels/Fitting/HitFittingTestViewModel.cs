@@ -95,6 +95,7 @@ namespace Modules.HitModule.ViewModels.Fitting {
         protected override IList<HitCurveType> CreateCurveTypes() {
             switch (TestId) {
                 case TestId.HitFitting:
+                case TestId.DXOaeTuning:
                     m_level = 65;
                     return new List<HitCurveType> {
                         HitCurveType.Frequency_Leq, HitCurveType.Both
@@ -213,6 +214,7 @@ namespace Modules.HitModule.ViewModels.Fitting {
             get {
                 switch (m_testId) {
                     case (TestId.HitFitting):
+                    case (TestId.DXOaeTuning):
                         return m_curveType.FittingCurveType();
                     case (TestId.HitAuditoryMasking):
                         return FittingCurveType.AuditoryMasking;
@@ -295,7 +297,13 @@ namespace Modules.HitModule.ViewModels.Fitting {
 
         public IObservableCollection<TargetLevel> TargetLevels {
             get { return m_targetLevels; }
-            set { SetProperty((ObservableCollection<TargetLevel>)value, ref m_targetLevels, "TargetLevels"); }
+            set {
+                m_targetLevels.CollectionChanged -= OnTargetLevelsCollectionChanged;
+                if (SetProperty((ObservableCollection<TargetLevel>)value, ref m_targetLevels, "TargetLevels")) {
+                    UpdateTargets();
+                }
+                m_targetLevels.CollectionChanged += OnTargetLevelsCollectionChanged;
+            }
         }
 
         protected readonly ObservableCollection<ITargetCurveViewModel> m_targets =
