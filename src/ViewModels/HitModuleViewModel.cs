@@ -29,7 +29,6 @@ using Modules.HitModule.ViewModels.Common;
 using Common.SuiteTools;
 using Modules.RemModule.ViewModels;
 using Modules.RemModule.ViewModels.RemCommon;
-using System.Windows.Input;
 using Common.Interfaces.Core.RemHit;
 using Modules.RemModule.ViewModels.Sampling;
 using Common.TargetCalculator;

@@ -11,7 +11,6 @@ using Common.SelviTixUiElements.Module.ViewModels.Hit;
 using Seldavex.MvvmTools.Commands;
 using Common.Interfaces.Setup;
 using Modules.HitModule.ViewModels.Tests;
-using System.Collections.Generic;
 using Modules.HitModule.Views;
 using System.Windows.Controls;
 using Common.Icons;
