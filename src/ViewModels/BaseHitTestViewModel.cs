@@ -62,7 +62,7 @@ namespace Modules.HitModule.ViewModels
       m_hitModuleViewModel = hitModuleViewModel;
       m_hitTestViewModel = hitTestViewModel;
       m_testId = testId;
-      m_name = EnumLocalizationConverter.Convert(m_testId).ToString()!;
+      m_name = EnumLocalizationConverter.Convert(m_testId);
       m_hitModuleViewModel.PropertyChanged += OnHitModuleViewModelPropertyChanged;
       m_visibleHitCurves = new ConverterObservableCollection<IHitCurveData, IHitCurveViewModel>(
         DataSet, curveData => CreateCurveViewModel(curveData));

@@ -46,7 +46,7 @@ namespace Modules.HitModule.ViewModels
             : base(
                   hitModuleViewModel.ModuleController, testId,
                   testId == TestId.Hit
-                      ? (string)EnumLocalizationConverter.Convert(ModuleId.Hit, "short")
+                      ? EnumLocalizationConverter.Convert(ModuleId.Hit, "short")
                       : null)
         {
             m_hitModuleViewModel = hitModuleViewModel;

@@ -52,7 +52,7 @@ namespace Modules.HitModule.ViewModels
         private GeneralRemSettings m_generalRemSettings;
         private SimpleAudTestViewModel m_audTestViewModel;
         private HitTestWrapperViewModel m_hitTestViewModel;
-        private readonly EarsideController m_earsideController = new EarsideController((GeneralSettings)null, Earside.Ignore);
+        private readonly EarsideController m_earsideController = new EarsideController(null, Earside.Ignore);
         private bool m_hasBeenInited;
         protected SamplingTestViewModel m_samplingTestViewModel;
         private readonly HearingAidViewModel m_hearingAidViewModel = new HearingAidViewModel();
@@ -74,7 +74,7 @@ namespace Modules.HitModule.ViewModels
             m_hearingAidManager = SuiteProps.Resolve<HearingAidManager>() ?? SuiteProps.Register(new HearingAidManager());
             m_hearingAidManager.PropertyChanged += OnHearingAidManagerPropertyChanged;
             m_hearingAidViewModel.PropertyChanged += OnHearingAidViewModelPropertyChanged;
-            HearingAidSetupCommand = new Command(() => ShowSetup((ISettings)HearingAidViewModel.SelectedHearingAid));
+            HearingAidSetupCommand = new Command(() => ShowSetup(HearingAidViewModel.SelectedHearingAid));
             SetHearingAidInfo(Earside.Both);
 
             m_hitControl = new HitControl(m_hitSettings);

@@ -74,7 +74,7 @@ namespace Modules.HitModule.ViewModels.Tests
 
         protected override void SaveTestResult()
         {
-            foreach (var result in (m_harmonicDistortionTest as IHarmonicDistortionTest).ResultThd)
+            foreach (var result in m_harmonicDistortionTest.ResultThd)
             {
                 var curveData = new HarmonicDistortionCurveData(result.Frequency, result.Level, result.Points.ToArray(), result.Thd);
                 curveData.Conditions.Frequency = result.Frequency;

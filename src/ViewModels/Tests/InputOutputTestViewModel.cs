@@ -89,9 +89,9 @@ namespace Modules.HitModule.ViewModels.Tests
             return CreateCurveViewModel(dataCurve, CurveType);
         }
 
-        private IHitCurveViewModel CreateCurveViewModel(IHitCurveData curveData, HitCurveType curveType = default(HitCurveType), Earside earside = (Earside)(-1))
+        private IHitCurveViewModel CreateCurveViewModel(IHitCurveData curveData, HitCurveType curveType = default(HitCurveType), Earside earside = Earside.NoEarside)
         {
-            if ((int)earside == -1)
+            if (earside == Earside.NoEarside)
                 earside = Earside;
 
             if (curveData is InputOutputCurveData)

@@ -87,7 +87,7 @@ namespace Modules.HitModule.ViewModels.Tests
 
             // Show the dialog, start the broadband noise, and wait until the noise is terminated
             m_refGainDialogViewModel = new RefGainDialogViewModel(m_hitTestViewModel.IsBatchRunning );
-            ((PropertyChangeHelper)m_refGainDialogViewModel).PropertyChanged += OnRefGainDialogViewModelPropertyChanged;
+            m_refGainDialogViewModel.PropertyChanged += OnRefGainDialogViewModelPropertyChanged;
             m_refGainTest.PropertyChanged -= OnRefGainTestPropertyChanged;
             m_refGainTest.PropertyChanged += OnRefGainTestPropertyChanged;
 
