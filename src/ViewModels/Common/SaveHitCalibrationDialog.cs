@@ -39,8 +39,7 @@ namespace Modules.HitModule.ViewModels.Common
                 if (IsShown)
                 {
                     waitCursor = new WaitCursor();
-                    var task = new Task(Save);
-                    task.Start();
+                    new Task(Save).Start();
                 }
                 else
                 {

@@ -177,8 +177,7 @@ namespace Modules.HitModule.ViewModels.Fitting {
                 targetCalculator.Settings = m_fittingSidePanelViewModel.FittingSettings;
                 targetCalculator.DataSet = m_hitModuleViewModel.AudDataSet;
                 if (UseRecd) {
-                    var recdCalculator = GetRecd(earside);
-                    targetCalculator.Recd = recdCalculator?.CalcRecd();
+                    targetCalculator.Recd = GetRecd(earside)?.CalcRecd();
                 } else {
                     targetCalculator.Recd = null;
                 }
@@ -189,7 +188,6 @@ namespace Modules.HitModule.ViewModels.Fitting {
             }
             m_targetCalculator = targetCalculator;
 
-            var index = earside.Index();
             if (m_targetCalculator != null) {
                 m_targetCalculator.TargetsUpdated -= OnTargetCalculatorTargetsUpdated;
                 m_targetCalculator.TargetsUpdated += OnTargetCalculatorTargetsUpdated;
@@ -273,8 +271,7 @@ namespace Modules.HitModule.ViewModels.Fitting {
 
         public bool IsRecdAvailable {
             get {
-                var recdCalculator = GetRecd(Earside);
-                return recdCalculator?.HaveRecd ?? false;
+                return GetRecd(Earside)?.HaveRecd ?? false;
             }
         }
 
@@ -339,8 +336,7 @@ namespace Modules.HitModule.ViewModels.Fitting {
         protected override void SaveTestResult() {
             var ptpsResult = HitTest as IHitTestProbePointsResult;
             if (ptpsResult != null) {
-                var probePoints = ptpsResult.ResultData;
-                Save(new HitProbeCurveData(probePoints));
+                Save(new HitProbeCurveData(ptpsResult.ResultData));
             }
         }
 

@@ -60,12 +60,10 @@ namespace Modules.HitModule.ViewModels.Tests
 
 		protected virtual BaseHitGraphViewModel CreateGraphViewModel()
 		{
-			var graphViewModel = new HitGraphViewModel(Earside, this, m_hitTestViewModel)
+			return new HitGraphViewModel(Earside, this, m_hitTestViewModel)
 			{
 				MaxFrequency = MeasurementSettings.MaxFrequency
 			};
-
-			return graphViewModel;
 		}
 
 		protected override HitCurveType DefaultCurveType => m_curveTypes.FirstOrDefault();
@@ -624,8 +622,7 @@ namespace Modules.HitModule.ViewModels.Tests
 					break;
 				case IHitTestProbePointsResult probePointsTest:
 				{
-					var probePoints = probePointsTest.ResultData;
-					Save(new HitProbeCurveData(probePoints));
+					Save(new HitProbeCurveData(probePointsTest.ResultData));
 				}
 					break;
 			}

@@ -158,9 +158,7 @@ namespace Modules.HitModule.ViewModels.Tests
                 {
                     continue;
                 }
-                int frequency = frequency_points[0].Frequency;
-                var curve = new InputOutputCurveData { Frequency = frequency, Points = frequency_points };
-                DataSet.Add(curve);
+                DataSet.Add(new InputOutputCurveData { Frequency = frequency_points[0].Frequency, Points = frequency_points });
             }
         }
 
