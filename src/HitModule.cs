@@ -47,7 +47,7 @@ namespace Modules.HitModule
 
                 Dispatcher.CurrentDispatcher?.BeginInvoke(new System.Action(() =>
                 {
-                    m_viewModel.ShowMicCorections();
+                    m_viewModel.ShowMicCorrections();
                 }));
             }
         }

@@ -32,7 +32,7 @@ namespace Modules.HitModule.ViewModels
     internal class BaseHitTestWrapperViewModel : BaseTestViewModel, IHitTestViewModel
     {
         // ==============================================================
-        #region Contructors, destructor and initializer
+        #region Constructors, destructor and initializer
 
         protected readonly HitModuleViewModel m_hitModuleViewModel;
         protected readonly IList<BaseHitTestViewModel> m_tests;
@@ -481,7 +481,7 @@ namespace Modules.HitModule.ViewModels
         }
 
         /// <summary>
-        /// Tests assiciated with this test.
+        /// Tests associated with this test.
         /// Intended for both top score test and fitting test.
         /// </summary>
         public IList<BaseHitTestViewModel> Tests => m_tests;

@@ -24,7 +24,7 @@ namespace Modules.HitModule.ViewModels
     internal class HitFittingTestWrapperViewModel : BaseHitTestWrapperViewModel, IHitTestViewModel
     {
         // ==============================================================
-        #region Contructors, destructor and initializer
+        #region Constructors, destructor and initializer
 
         private readonly HitFittingTestViewModel m_fittingTestViewModel;
         private readonly HitFittingTestWrapperViewModel m_parentTestWrapper;

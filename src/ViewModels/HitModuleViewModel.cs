@@ -91,7 +91,7 @@ namespace Modules.HitModule.ViewModels
             m_extraActions.Add(
                 new BaseAction(
                     Resources.HitModuleViewModel_HitModuleViewModel_Open_mic_corrections,
-                    new ManualCommand(ShowMicCorections),
+                    new ManualCommand(ShowMicCorrections),
                     new CalibrationIcon(),
                     null,
                     new Binding("CanLoadCalibration") { Source = this }));
@@ -185,9 +185,9 @@ namespace Modules.HitModule.ViewModels
 
             if (m_hitTestViewModel.ApiOnly == false)
             {
-                var tvm = new HitFittingTestWrapperViewModel(TestId.HitFitting, this, null);
-                Tests.Add(tvm);
-                Tests.Add(new HitFittingTestWrapperViewModel(TestId.HitAuditoryMasking, this, tvm));
+                var parentTestWrapper = new HitFittingTestWrapperViewModel(TestId.HitFitting, this, null);
+                Tests.Add(parentTestWrapper);
+                Tests.Add(new HitFittingTestWrapperViewModel(TestId.HitAuditoryMasking, this, parentTestWrapper));
             }
             SelectedTest = HitTestViewModel;
         }
@@ -212,15 +212,15 @@ namespace Modules.HitModule.ViewModels
 
         #region Event Handlers
 
-        private void OnAudDataSetPropertyChanged(object sender, PropertyChangedEventArgs agrs)
+        private void OnAudDataSetPropertyChanged(object sender, PropertyChangedEventArgs args)
         {
-            if (agrs.PropertyName == "DataSet")
+            if (args.PropertyName == "DataSet")
                 OnPropertyChanged("AudDataSet");
         }
 
-        private void OnAccessManagerPropertyChanged(object sender, PropertyChangedEventArgs agrs)
+        private void OnAccessManagerPropertyChanged(object sender, PropertyChangedEventArgs args)
         {
-            if (agrs.PropertyName == "CurrentAccessLevel")
+            if (args.PropertyName == "CurrentAccessLevel")
             {
                 OnPropertyChanged("CanCalibrate");
                 OnPropertyChanged("CanLoadCalibration");
@@ -287,7 +287,7 @@ namespace Modules.HitModule.ViewModels
             SelectedTest?.Activate(false);
         }
 
-        public void ShowMicCorections()
+        public void ShowMicCorrections()
         {
             if (CanCalibrate && KeyboardHelper.IsCtrlDown == KeyboardHelper.IsShiftDown)
             {

@@ -38,7 +38,7 @@ namespace Modules.HitModule.ViewModels.Common
         private IHitTest m_hitTest;
         private string m_finalResult;
         private TestPhase m_phase;
-        private FftRecalulations m_3oCalc;
+        private FftRecalulations m_thirdOctaveCalc;
         private bool m_isRunning;
 
         public HitBoxVerificationViewModel(HitControl hitControl)
@@ -223,10 +223,10 @@ namespace Modules.HitModule.ViewModels.Common
             HitTest = HitControl.GetTest<IFrequencyResponseTest>();
             HitCore.OctaveBands = 24;
             HitCore.ImmediateAveragingTime = 3.0;
-            if (m_3oCalc == null)
+            if (m_thirdOctaveCalc == null)
             {
-                m_3oCalc = new FftRecalulations();
-                m_3oCalc.CalcBins(3);
+                m_thirdOctaveCalc = new FftRecalulations();
+                m_thirdOctaveCalc.CalcBins(3);
             }
             HitControl.TestPropertyChanged += OnTestPropertyChanged;
         }
@@ -237,7 +237,7 @@ namespace Modules.HitModule.ViewModels.Common
             HitCore.OctaveBands = null;
             HitCore.AveragingTime = null;
             HitCore.AveragingMode = null;
-            m_3oCalc = null;
+            m_thirdOctaveCalc = null;
             CouplerCurve.HitProbeCurveData.Points = null;
             SpeakerCurve.HitProbeCurveData.Points = null;
             ToneSweepCurve.HitProbeCurveData.Points = null;
@@ -362,7 +362,7 @@ namespace Modules.HitModule.ViewModels.Common
                 case TestPhase.Response:
                     points = ReduceGain(Calc.Smooth(points, 5) ?? points, 0.70);
                     CouplerCurve.HitProbeCurveData.Points = points;
-                    SpeakerCurve.HitProbeCurveData.Points = NormalizeInput(m_3oCalc.Calc(points, true));
+                    SpeakerCurve.HitProbeCurveData.Points = NormalizeInput(m_thirdOctaveCalc.Calc(points, true));
                     break;
                 case TestPhase.Sweep:
                     points = ReduceGain(Calc.Smooth(points, 7) ?? points, 0.85);

@@ -14,7 +14,7 @@ namespace Modules.HitModule.ViewModels.Common
 {
     public class HitMicCalibrationViewModel : BaseMicCalibrationViewModel
     {
-        private readonly GeneralHitSettings m_hitSettings;
+        private readonly GeneralHitSettings m_generalHitSettings;
 
         private readonly List<RemHitMics> m_hitMics = new List<RemHitMics>()
         {
@@ -26,18 +26,18 @@ namespace Modules.HitModule.ViewModels.Common
         public HitMicCalibrationViewModel(IRemHitCore core, IRemHitCalibration calibration)
             : base(core, calibration)
         {
-            m_hitSettings = SeldavexServiceProvider.Resolve<ISettingsManager>().GetSetting<HitSettings>().GeneralHitSettings;
+            m_generalHitSettings = SeldavexServiceProvider.Resolve<ISettingsManager>().GetSetting<HitSettings>().GeneralHitSettings;
             m_activeMicrophones = RemHitMics.RearSide;
             Title = Resources.HitMicrophoneCalibration;
         }
 
         public override double TargetLevel
         {
-            get { return m_hitSettings.CalibrationSignalLevel; }
+            get { return m_generalHitSettings.CalibrationSignalLevel; }
             set
             {
-                if (value == m_hitSettings.CalibrationSignalLevel) return;
-                m_hitSettings.CalibrationSignalLevel = value;
+                if (value == m_generalHitSettings.CalibrationSignalLevel) return;
+                m_generalHitSettings.CalibrationSignalLevel = value;
                 OnPropertyChanged(nameof(TargetLevel));
             }
         }

@@ -15,7 +15,7 @@ namespace Modules.HitModule.ViewModels.Common
         private readonly HitControl m_hitControl;
         private readonly IDialogHelper m_dialogHelper;
         private bool m_saving;
-        private WaitCursor waitCursor;
+        private WaitCursor m_waitCursor;
         public SaveHitCalibrationDialog(HitControl hitControl, IDialogHelper dialogHelper)
         {
             m_hitControl = hitControl;
@@ -38,13 +38,13 @@ namespace Modules.HitModule.ViewModels.Common
                 base.IsShown = value;
                 if (IsShown)
                 {
-                    waitCursor = new WaitCursor();
+                    m_waitCursor = new WaitCursor();
                     new Task(Save).Start();
                 }
                 else
                 {
-                    waitCursor.Dispose();
-                    waitCursor = null;
+                    m_waitCursor.Dispose();
+                    m_waitCursor = null;
                 }
             }
         }

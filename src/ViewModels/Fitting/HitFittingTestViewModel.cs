@@ -135,8 +135,8 @@ namespace Modules.HitModule.ViewModels.Fitting {
             OnPropertyChanged("Level");
         }
 
-        private void OnHitFittingSettingsPropertyChanged(object sender, PropertyChangedEventArgs agrs) {
-            if (agrs.PropertyName == "ShowTargetForCurrentLevel") {
+        private void OnHitFittingSettingsPropertyChanged(object sender, PropertyChangedEventArgs args) {
+            if (args.PropertyName == "ShowTargetForCurrentLevel") {
                 UpdateCurrentLevelTarget();
             }
         }
@@ -334,9 +334,9 @@ namespace Modules.HitModule.ViewModels.Fitting {
         public FittingSidePanelViewModel FittingSidePanelViewModel { get { return m_fittingSidePanelViewModel; } }
 
         protected override void SaveTestResult() {
-            var ptpsResult = HitTest as IHitTestProbePointsResult;
-            if (ptpsResult != null) {
-                Save(new HitProbeCurveData(ptpsResult.ResultData));
+            var probePointsTest = HitTest as IHitTestProbePointsResult;
+            if (probePointsTest != null) {
+                Save(new HitProbeCurveData(probePointsTest.ResultData));
             }
         }
 

@@ -39,7 +39,7 @@ namespace Modules.HitModule.ViewModels.Tests
         }
         #endregion
 
-        #region - IUserInputOutputTestMixin
+        #region - HitTest and curve types
 
         protected override IHitTest HitTest
         {
@@ -152,13 +152,13 @@ namespace Modules.HitModule.ViewModels.Tests
         {
             if (DataSet == null)
                 CreateDataSet();
-            foreach (var frequency_points in m_inputOutputTest.ResultData)
+            foreach (var frequencyPoints in m_inputOutputTest.ResultData)
             {
-                if (frequency_points.Length == 0)
+                if (frequencyPoints.Length == 0)
                 {
                     continue;
                 }
-                DataSet.Add(new InputOutputCurveData { Frequency = frequency_points[0].Frequency, Points = frequency_points });
+                DataSet.Add(new InputOutputCurveData { Frequency = frequencyPoints[0].Frequency, Points = frequencyPoints });
             }
         }
 
