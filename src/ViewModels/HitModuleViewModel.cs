@@ -485,11 +485,11 @@ namespace Modules.HitModule.ViewModels
             switch (args.PropertyName)
             {
                 case "LeftHearingAid":
-                    if (Earside == Earside.Left)
+                    if (Earside.Index() == Earside.Left.Index())
                         UpdateHearingAid();
                     break;
                 case "RightHearingAid":
-                    if (Earside == Earside.Right)
+                    if (Earside.Index() == Earside.Right.Index())
                         UpdateHearingAid();
                     break;
             }
